@@ -227,17 +227,16 @@ namespace KNmTurtrWCF
 
     class Serializador : DataContractSerializerOperationBehavior
     {
-        private IEnumerable<Type> g_Tipos;
+        private OperationDescription g_Operacion;
 
         public Serializador(OperationDescription pOperacion) : base(pOperacion)
         {
-            g_Tipos = pOperacion.SyncMethod.GetCustomAttributes(typeof(ServiceKnownTypeAttribute), false)
-                .Select(a => ((ServiceKnownTypeAttribute)a).Type).ToArray();
+            g_Operacion = pOperacion;
         }
 
         public override XmlObjectSerializer CreateSerializer(Type type, string name, string ns, IList<Type> knownTypes)
         {
-            return new DataContractSerializer(type, name, ns, knownTypes.Concat(g_Tipos));
+            return new DataContractSerializer(type, name, ns, knownTypes.Concat(g_Operacion.KnownTypes));
         }
     }
 
