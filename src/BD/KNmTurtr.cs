@@ -33,7 +33,8 @@ namespace KNmTurtrBD
         private void InicializaServer()
         {
             Set_Appserver(g_valueA, g_valueB);
-            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
+            // Sin conexión, ProgramLogin devuelve 0 y deja 0 en los datos de salida
+            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1 || g_data_out is int)
             {
                 throw new COMException(g_Txterror);
             }

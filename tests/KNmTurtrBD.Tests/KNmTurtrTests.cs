@@ -190,6 +190,11 @@ namespace KNmTurtrBD.Tests
             Assert.Contains("CommunicationException", a_Mensaje);
             Assert.Contains("El tiempo de inactividad ha sido superado", a_Mensaje);
             Assert.Contains("PROGRAMAS", (string)a_Kactus.AS_GetProviderNames());
+
+            // Si el nuevo login no llega al servidor, no se reintenta sin sesión
+            g_Servidor.Dispose();
+            Assert.Contains("net.tcp://localhost:" + g_Servidor.Puerto, Assert.Throws<COMException>(() => a_Kactus.AS_GetProviderNames()).Message);
+            g_Servidor.Iniciar();
         }
 
         [Fact]
