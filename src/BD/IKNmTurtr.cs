@@ -8,7 +8,7 @@ namespace KNmTurtrBD
     public interface IKNmTurtr
     {
         #region Nuevas
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string pServidor, string pPuerto);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
 
         // Para todas las demás conexiones

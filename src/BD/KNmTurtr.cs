@@ -20,8 +20,8 @@ namespace KNmTurtrBD
         private object g_data_out;
         private string g_Txterror;
 
-        private string g_valueA;
-        private string g_valueB;
+        private string g_Servidor;
+        private string g_Puerto;
 
         public KNmTurtr()
         {
@@ -32,7 +32,7 @@ namespace KNmTurtrBD
 
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_Servidor, g_Puerto);
             // Sin conexión, ProgramLogin devuelve 0 y deja 0 en los datos de salida
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1 || g_data_out is int)
             {
@@ -40,12 +40,12 @@ namespace KNmTurtrBD
             }
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string pServidor, string pPuerto)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_Servidor = pServidor;
+            g_Puerto = pPuerto;
 
-            com = new ServiceWrapper<IWcfService>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IWcfService>(pServidor, pPuerto).Channel;
         }
 
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)

@@ -6,11 +6,10 @@ namespace KactusDiscovery
     {
         public T Channel { get; private set; }
 
-        // valueA: servidor de aplicaciones, valueB: puerto
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string pServidor, string pPuerto)
         {
             ChannelFactory<T> a_Factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
-                new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/"));
+                new EndpointAddress("net.tcp://" + pServidor + ":" + pPuerto + "/"));
             Channel = a_Factory.CreateChannel();
         }
     }
