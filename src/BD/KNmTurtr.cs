@@ -118,7 +118,7 @@ namespace KNmTurtrBD
 
             object[] ad_Params;
 
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
             {
                 ad_Params = (object[])Params;
             }
@@ -436,9 +436,7 @@ namespace KNmTurtrBD
             {
                 object[] a_DataIn = (object[])pDataIN;
 
-                int result = com.GenerarRMT(a_DataIn);
-
-                return result;
+                return com.GenerarRMT(a_DataIn);
 
             }
             catch (FaultException e)
